@@ -1,0 +1,61 @@
+using System.Windows;
+using System.Windows.Controls;
+using SolmeLia.Desktop.Services;
+
+namespace SolmeLia.Desktop;
+
+public partial class MainWindow : Window
+{
+    /// <summary>
+    /// Starts as empty rather than null so the first LoadHelp call always renders, unless the
+    /// selected code is itself empty.
+    /// </summary>
+    private string? _helpLang = "";
+
+    public MainWindow()
+    {
+        InitializeComponent();
+        DataContext = new MainViewModel();
+        // Re-render the help page whenever the UI language changes while it is open.
+        Loc.Instance.PropertyChanged += (_, _) =>
+        {
+            if (pageHelp != null && pageHelp.Visibility == Visibility.Visible)
+                LoadHelp();
+        };
+    }
+
+    // Drives page visibility from the checked state of each sidebar button.
+    private void Nav_Checked(object sender, RoutedEventArgs e)
+    {
+        // Checked fires while InitializeComponent parses the XAML, before the page fields are
+        // assigned, so an early call must be ignored.
+        if (pageConnect is null) return;
+        pageConnect.Visibility = navConnect.IsChecked == true ? Visibility.Visible : Visibility.Collapsed;
+        pageDevices.Visibility = navDevices.IsChecked == true ? Visibility.Visible : Visibility.Collapsed;
+        pageNetworks.Visibility = navNetworks.IsChecked == true ? Visibility.Visible : Visibility.Collapsed;
+        pageSubscription.Visibility = navSubscription.IsChecked == true ? Visibility.Visible : Visibility.Collapsed;
+        pageHelp.Visibility = navHelp.IsChecked == true ? Visibility.Visible : Visibility.Collapsed;
+        pageAbout.Visibility = navAbout.IsChecked == true ? Visibility.Visible : Visibility.Collapsed;
+        if (navHelp.IsChecked == true) LoadHelp();
+    }
+
+    // Renders the help guide in the selected UI language, once per language.
+    private void LoadHelp()
+    {
+        var lang = Loc.Instance.SelectedCode;
+        // Skipping an unchanged language keeps the browser from reloading and losing its scroll
+        // position each time Help is reopened.
+        if (lang == _helpLang) return;
+        _helpLang = lang;
+        // Rendering failures are swallowed, but _helpLang is already updated, so the same language
+        // is not retried.
+        try { helpBrowser.NavigateToString(SolmeLia.Desktop.Services.HelpHtml.Build(lang)); } catch { }
+    }
+
+    private void OpenHelp_Click(object sender, RoutedEventArgs e)
+    {
+        // Checking the radio button raises Nav_Checked, which switches pages and loads help.
+        navHelp.IsChecked = true;
+    }
+
+}
