@@ -15,7 +15,9 @@ public partial class MainWindow : Window
     public MainWindow()
     {
         InitializeComponent();
-        DataContext = new MainViewModel();
+        var vm = new MainViewModel();
+        DataContext = vm;
+        Loaded += (_, _) => vm.RefreshCommand.Execute(null);
         // Re-render the help page whenever the UI language changes while it is open.
         Loc.Instance.PropertyChanged += (_, _) =>
         {
@@ -56,6 +58,14 @@ public partial class MainWindow : Window
     {
         // Checking the radio button raises Nav_Checked, which switches pages and loads help.
         navHelp.IsChecked = true;
+    }
+
+    // Opens the Add network wizard; its result goes to the local service through the view model.
+    private async void AddNetwork_Click(object sender, RoutedEventArgs e)
+    {
+        var wiz = new AddNetworkWizard { Owner = this };
+        if (wiz.ShowDialog() != true) return;
+        await ((MainViewModel)DataContext).AddNetworkAsync(wiz.IsNew, wiz.NetworkName, wiz.Token, wiz.ProfileJson, wiz.SiteCidr);
     }
 
 }

@@ -236,3 +236,43 @@ public class ServersResponse
     [JsonPropertyName("servers")]
     public List<ServerInfo> Servers { get; set; } = new();
 }
+
+public class JoinResponse
+{
+    [JsonPropertyName("error")]   public string? Error { get; set; }
+    [JsonPropertyName("ip")]      public string Ip { get; set; } = "";
+    [JsonPropertyName("network")] public string Network { get; set; } = "";
+}
+
+public class StatusResponse
+{
+    /// <summary>idle, connecting, connected, reconnecting or error, as the state.* strings.</summary>
+    [JsonPropertyName("state")]    public string State { get; set; } = "idle";
+    [JsonPropertyName("region")]   public string Region { get; set; } = "";
+    [JsonPropertyName("protocol")] public string Protocol { get; set; } = "";
+}
+
+/// <summary>
+/// Lowercase property names match the service's JSON keys as they are, like HubPeer.
+/// </summary>
+public class CustPeer
+{
+    public string name { get; set; } = "";
+    public string ip { get; set; } = "";
+    public bool online { get; set; }
+    public string linked { get; set; } = "";
+}
+
+public class XferQr
+{
+    [JsonPropertyName("uri")]    public string Uri { get; set; } = "";
+    [JsonPropertyName("secret")] public string Secret { get; set; } = "";
+}
+
+public class XferStatus
+{
+    [JsonPropertyName("file")]    public string File { get; set; } = "";
+    [JsonPropertyName("percent")] public int Percent { get; set; }
+    [JsonPropertyName("done")]    public bool Done { get; set; }
+    [JsonPropertyName("error")]   public string? Error { get; set; }
+}
