@@ -42,6 +42,7 @@ public class MainViewModel : INotifyPropertyChanged
             Status = Loc.T("net.my.nolicense");
             return;
         }
+        Status = "";
         if (!string.IsNullOrEmpty(lic.VpnJoinToken))
         {
             foreach (var p in await _svc.MyPeersAsync(lic.VpnJoinToken))
