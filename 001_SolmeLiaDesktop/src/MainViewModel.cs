@@ -2,13 +2,16 @@ using System.Collections.ObjectModel;
 using System.ComponentModel;
 using System.Runtime.CompilerServices;
 using SolmeLia.Desktop.Licensing;
+using SolmeLia.Desktop.Models;
 using SolmeLia.Desktop.Services;
 
 namespace SolmeLia.Desktop;
 
 /// <summary>
-/// DataContext of MainWindow: the UI language, the linked devices (from the local service) and
-/// the customer's networks (from the website), both keyed by the stored licence token.
+/// DataContext of MainWindow: the UI language; the Connect page (servers, protocol, connection
+/// state, the service switch and the control-plane sign-in, through the local service); the linked
+/// devices (from the local service) and the customer's networks (from the website), both keyed by
+/// the stored licence token.
 /// </summary>
 public class MainViewModel : INotifyPropertyChanged
 {
@@ -20,19 +23,60 @@ public class MainViewModel : INotifyPropertyChanged
 
     public ObservableCollection<DeviceRow> Devices { get; } = new();
     public ObservableCollection<CustomerNetwork> MyNetworks { get; } = new();
+    public ObservableCollection<ServerInfo> Servers { get; } = new();
+
+    /// <summary>
+    /// The Connect page's inputs do not raise notifications; the view writes them through two-way
+    /// bindings. No chosen server connects with an empty region.
+    /// </summary>
+    public ServerInfo? SelectedServer { get; set; }
+    public string Protocol { get; set; } = "auto"; // auto | reality | amnezia | wireguard
+    public string ControlPlaneUrl { get; set; } = "";
+    public string ControlPlaneToken { get; set; } = "";
 
     private string _status = "";
     public string Status { get => _status; set { _status = value; OnPropertyChanged(); } }
 
+    /// <summary>The connection state line, from the last StatusResponse the service gave.</summary>
+    private string _connectionState = "";
+    public string ConnectionState { get => _connectionState; set { _connectionState = value; OnPropertyChanged(); } }
+
+    /// <summary>
+    /// The service switch: the box is written by the view before ToggleServiceCommand runs, and set
+    /// back to the state the service actually reached.
+    /// </summary>
+    private bool _serviceOn;
+    public bool ServiceOn { get => _serviceOn; set { _serviceOn = value; OnPropertyChanged(); } }
+    private string _serviceText = "";
+    public string ServiceText { get => _serviceText; set { _serviceText = value; OnPropertyChanged(); } }
+
     public RelayCommand RefreshCommand { get; }
+    public RelayCommand ConnectCommand { get; }
+    public RelayCommand DisconnectCommand { get; }
+    public RelayCommand ToggleServiceCommand { get; }
+    public RelayCommand LoginCommand { get; }
 
     public MainViewModel()
     {
         RefreshCommand = new RelayCommand(LoadAsync);
+        ConnectCommand = new RelayCommand(() => ShowStateOfAsync(() => _svc.ConnectAsync(SelectedServer?.Region ?? "", Protocol)));
+        DisconnectCommand = new RelayCommand(() => ShowStateOfAsync(_svc.DisconnectAsync));
+        ToggleServiceCommand = new RelayCommand(ToggleServiceAsync);
+        LoginCommand = new RelayCommand(LoginAsync);
+    }
+
+    /// <summary>
+    /// Reloads both lists, then the Connect page, which loads whether or not a licence is stored;
+    /// it comes last so that a stopped service is what Status shows.
+    /// </summary>
+    public async Task LoadAsync()
+    {
+        await LoadListsAsync();
+        await LoadConnectAsync();
     }
 
     /// <summary>Reloads both lists; with no stored licence they stay empty.</summary>
-    public async Task LoadAsync()
+    private async Task LoadListsAsync()
     {
         Devices.Clear();
         MyNetworks.Clear();
@@ -80,6 +124,63 @@ public class MainViewModel : INotifyPropertyChanged
         // The outcome is shown after the reload, so the reload's own status does not hide it.
         await LoadAsync();
         Status = message;
+    }
+
+    private async Task LoadConnectAsync()
+    {
+        var svc = VpnServiceControl.Read();
+        ServiceOn = svc.Enabled;
+        ServiceText = Loc.T(!svc.Installed ? "svc.notinstalled" : svc.Running ? "svc.running" : "svc.stopped");
+        Servers.Clear();
+        if (!await _svc.IsServiceUpAsync())
+        {
+            Status = Loc.T("join.no_service");
+            return;
+        }
+        try
+        {
+            await LoadServersAsync();
+            ShowState(await _svc.GetStatusAsync());
+        }
+        catch (Exception ex) { Status = ex.Message; }
+    }
+
+    private async Task LoadServersAsync()
+    {
+        Servers.Clear();
+        foreach (var s in await _svc.GetServersAsync())
+            Servers.Add(s);
+    }
+
+    private async Task ShowStateOfAsync(Func<Task<StatusResponse>> call)
+    {
+        try { ShowState(await call()); }
+        catch (Exception ex) { Status = ex.Message; }
+    }
+
+    private void ShowState(StatusResponse s)
+        => ConnectionState = s.State == "connected"
+            ? string.Format(Loc.T("status.connected_via"), s.Protocol)
+            : Loc.T("state." + s.State);
+
+    private async Task ToggleServiceAsync()
+    {
+        var on = ServiceOn;
+        var r = await VpnServiceControl.SetEnabledAsync(on);
+        ServiceText = r.Ok ? Loc.T(on ? "svc.enabled" : "svc.disabled")
+                    : r.Cancelled ? Loc.T("svc.cancelled")
+                    : Loc.T("svc.failed") + " " + r.Error;
+        ServiceOn = r.After.Enabled;
+    }
+
+    private async Task LoginAsync()
+    {
+        try
+        {
+            await _svc.LoginAsync(ControlPlaneUrl, ControlPlaneToken);
+            await LoadServersAsync();
+        }
+        catch (Exception ex) { Status = ex.Message; }
     }
 
     public event PropertyChangedEventHandler? PropertyChanged;

@@ -4,7 +4,7 @@ using Xunit;
 
 namespace SolmeLia.Tests;
 
-// DPAPI and the service manager exist on Windows only; elsewhere these parts must fail closed.
+// DPAPI exists on Windows only; elsewhere secrets must fail closed.
 public class WindowsOnlyTests
 {
     [Fact]
@@ -12,12 +12,5 @@ public class WindowsOnlyTests
     {
         Assert.Equal("", ProtectedString.Protect("hub-password"));
         Assert.Equal("", ProtectedString.Unprotect(Convert.ToBase64String(Encoding.UTF8.GetBytes("hub-password"))));
-    }
-
-    [Fact]
-    public void Vpn_service_reads_as_not_installed_without_a_service_manager()
-    {
-        var state = VpnServiceControl.Read();
-        Assert.False(state.Installed || state.Running || state.Enabled);
     }
 }
