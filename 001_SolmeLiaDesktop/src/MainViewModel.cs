@@ -18,12 +18,15 @@ public class MainViewModel : INotifyPropertyChanged
     private readonly ServiceClient _svc = new();
     private readonly CentralNetworksClient _central = new();
     private readonly LicenseStore _store = new();
+    /// <summary>One hub client for the panel; its fields are set from the panel before each call.</summary>
+    private readonly HubClient _hub = new();
 
     public Loc Loc => Loc.Instance;
 
     public ObservableCollection<DeviceRow> Devices { get; } = new();
     public ObservableCollection<CustomerNetwork> MyNetworks { get; } = new();
     public ObservableCollection<ServerInfo> Servers { get; } = new();
+    public ObservableCollection<HubNetwork> HubNetworks { get; } = new();
 
     /// <summary>
     /// The Connect page's inputs do not raise notifications; the view writes them through two-way
@@ -33,6 +36,18 @@ public class MainViewModel : INotifyPropertyChanged
     public string Protocol { get; set; } = "auto"; // auto | reality | amnezia | wireguard
     public string ControlPlaneUrl { get; set; } = "";
     public string ControlPlaneToken { get; set; } = "";
+
+    /// <summary>
+    /// The Networks page's inputs, written the same way: the new customer network, and the hub
+    /// panel's fields and new network. HubPass is handed in by the view from its PasswordBox.
+    /// </summary>
+    public string NewNetworkName { get; set; } = "";
+    public int NewNetworkMax { get; set; } = 5;
+    public string HubUrl { get; set; }
+    public string HubUser { get; set; }
+    public string HubPass { get; set; } = "";
+    public string HubNetworkName { get; set; } = "";
+    public int HubNetworkMax { get; set; } = 5;
 
     private string _status = "";
     public string Status { get => _status; set { _status = value; OnPropertyChanged(); } }
@@ -55,6 +70,11 @@ public class MainViewModel : INotifyPropertyChanged
     public RelayCommand DisconnectCommand { get; }
     public RelayCommand ToggleServiceCommand { get; }
     public RelayCommand LoginCommand { get; }
+    public RelayCommand CreateMyNetworkCommand { get; }
+    public ParamCommand LinkCommand { get; }
+    public ParamCommand GatewayCommand { get; }
+    public RelayCommand HubRefreshCommand { get; }
+    public RelayCommand HubCreateCommand { get; }
 
     public MainViewModel()
     {
@@ -63,6 +83,14 @@ public class MainViewModel : INotifyPropertyChanged
         DisconnectCommand = new RelayCommand(() => ShowStateOfAsync(_svc.DisconnectAsync));
         ToggleServiceCommand = new RelayCommand(ToggleServiceAsync);
         LoginCommand = new RelayCommand(LoginAsync);
+        CreateMyNetworkCommand = new RelayCommand(CreateMyNetworkAsync);
+        // A row's CustomerNetwork is the parameter; both calls show their own outcome in Status.
+        LinkCommand = new ParamCommand(p => _ = LinkAsync((CustomerNetwork)p!));
+        GatewayCommand = new ParamCommand(p => _ = GatewayAsync((CustomerNetwork)p!));
+        HubUrl = _hub.BaseUrl;
+        HubUser = _hub.User;
+        HubRefreshCommand = new RelayCommand(HubRefreshAsync);
+        HubCreateCommand = new RelayCommand(HubCreateAsync);
     }
 
     /// <summary>
@@ -96,6 +124,12 @@ public class MainViewModel : INotifyPropertyChanged
                     Status = Loc.T(p.online ? "state.connected" : "state.idle"),
                 });
         }
+        await LoadMyNetworksAsync(lic);
+    }
+
+    private async Task LoadMyNetworksAsync(LicenseToken lic)
+    {
+        MyNetworks.Clear();
         try
         {
             foreach (var n in await _central.ListAsync(lic.Payload.LicenseKey, lic.Payload.CustomerEmail ?? ""))
@@ -114,8 +148,7 @@ public class MainViewModel : INotifyPropertyChanged
         try
         {
             if (isNew)
-                await _svc.JoinAsync(token, deviceName: Environment.MachineName, siteCidr: siteCidr,
-                                     fingerprint: MachineFingerprint.SafeCompute());
+                await JoinThisDeviceAsync(token, siteCidr);
             else
                 await _svc.AddNetworkAsync(networkName, profileJson, token);
             message = string.Format(Loc.T("join.ok"), networkName);
@@ -124,6 +157,123 @@ public class MainViewModel : INotifyPropertyChanged
         // The outcome is shown after the reload, so the reload's own status does not hide it.
         await LoadAsync();
         Status = message;
+    }
+
+    /// <summary>Joins this machine, by its name and fingerprint, to the network of a join token.</summary>
+    private Task<JoinResponse> JoinThisDeviceAsync(string token, string? siteCidr)
+        => _svc.JoinAsync(token, deviceName: Environment.MachineName, siteCidr: siteCidr,
+                          fingerprint: MachineFingerprint.SafeCompute());
+
+    /// <summary>Links this device to a row of my networks.</summary>
+    public Task LinkAsync(CustomerNetwork n)
+        => JoinRowAsync(n, null, string.Format(Loc.T("net.link.ok"), n.displayName));
+
+    /// <summary>Links this device to a row as the gateway to its LAN, when a LAN is found.</summary>
+    public Task GatewayAsync(CustomerNetwork n)
+    {
+        var cidr = LanDetect.PrimaryLanCidr();
+        if (cidr is null)
+        {
+            Status = Loc.T("net.gw.nolan");
+            return Task.CompletedTask;
+        }
+        return JoinRowAsync(n, cidr, string.Format(Loc.T("net.gw.ok"), cidr));
+    }
+
+    private async Task JoinRowAsync(CustomerNetwork n, string? siteCidr, string okText)
+    {
+        try
+        {
+            await JoinThisDeviceAsync(n.token, siteCidr);
+            Status = okText;
+        }
+        catch (Exception ex) { Status = ex.Message; }
+    }
+
+    private async Task CreateMyNetworkAsync()
+    {
+        if (string.IsNullOrWhiteSpace(NewNetworkName))
+        {
+            Status = Loc.T("net.hub.needname");
+            return;
+        }
+        var lic = _store.Load();
+        if (lic is null)
+        {
+            Status = Loc.T("net.my.nolicense");
+            return;
+        }
+        try
+        {
+            await _central.CreateAsync(lic.Payload.LicenseKey, lic.Payload.CustomerEmail ?? "", NewNetworkName.Trim(), NewNetworkMax);
+            await LoadMyNetworksAsync(lic);
+        }
+        catch (Exception ex) { Status = ex.Message; }
+    }
+
+    /// <summary>Deletes a row of my networks; the view asks for confirmation first.</summary>
+    public async Task DeleteMyNetworkAsync(CustomerNetwork n)
+    {
+        var lic = _store.Load();
+        if (lic is null)
+        {
+            Status = Loc.T("net.my.nolicense");
+            return;
+        }
+        try
+        {
+            await _central.DeleteAsync(lic.Payload.LicenseKey, lic.Payload.CustomerEmail ?? "", n.name);
+            await LoadMyNetworksAsync(lic);
+            Status = string.Format(Loc.T("net.hub.deleted"), n.displayName);
+        }
+        catch (Exception ex) { Status = ex.Message; }
+    }
+
+    /// <summary>The hub client with the panel's address, user and password.</summary>
+    private HubClient Hub()
+    {
+        _hub.BaseUrl = HubUrl;
+        _hub.User = HubUser;
+        _hub.Pass = HubPass;
+        return _hub;
+    }
+
+    private async Task HubRefreshAsync()
+    {
+        if (string.IsNullOrEmpty(HubPass))
+        {
+            Status = Loc.T("net.hub.needpass");
+            return;
+        }
+        try
+        {
+            await LoadHubNetworksAsync();
+            Status = string.Format(Loc.T("net.hub.count"), HubNetworks.Count);
+        }
+        catch (Exception ex) { Status = ex.Message; }
+    }
+
+    private async Task LoadHubNetworksAsync()
+    {
+        HubNetworks.Clear();
+        foreach (var n in await Hub().ListNetworksAsync())
+            HubNetworks.Add(n);
+    }
+
+    private async Task HubCreateAsync()
+    {
+        if (string.IsNullOrWhiteSpace(HubNetworkName))
+        {
+            Status = Loc.T("net.hub.needname");
+            return;
+        }
+        try
+        {
+            var n = await Hub().CreateNetworkAsync(HubNetworkName.Trim(), HubNetworkMax);
+            Status = string.Format(Loc.T("net.hub.created"), n.name, n.subnet);
+            await LoadHubNetworksAsync();
+        }
+        catch (Exception ex) { Status = ex.Message; }
     }
 
     private async Task LoadConnectAsync()

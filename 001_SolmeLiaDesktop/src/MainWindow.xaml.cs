@@ -68,4 +68,17 @@ public partial class MainWindow : Window
         await ((MainViewModel)DataContext).AddNetworkAsync(wiz.IsNew, wiz.NetworkName, wiz.Token, wiz.ProfileJson, wiz.SiteCidr);
     }
 
+    // Asks before one of my networks is deleted; the view model then deletes it and reloads.
+    private async void DeleteMyNetwork_Click(object sender, RoutedEventArgs e)
+    {
+        var n = (CustomerNetwork)((FrameworkElement)sender).DataContext;
+        var ask = string.Format(Loc.Instance.T("net.hub.confirm_delete"), n.displayName);
+        if (MessageBox.Show(this, ask, "SOLMELIA", MessageBoxButton.YesNo, MessageBoxImage.Warning) != MessageBoxResult.Yes) return;
+        await ((MainViewModel)DataContext).DeleteMyNetworkAsync(n);
+    }
+
+    // A PasswordBox cannot be bound, so its text is handed to the view model as it changes.
+    private void HubPass_Changed(object sender, RoutedEventArgs e)
+        => ((MainViewModel)DataContext).HubPass = ((PasswordBox)sender).Password;
+
 }

@@ -86,4 +86,53 @@ public class MainViewModelTests
         await TestSupport.RunAsync(vm.LoginCommand);
         Assert.Contains("400", vm.Status);
     }
+
+    [Fact]
+    public async Task A_row_of_my_networks_links_this_device_and_makes_it_a_gateway_only_on_a_LAN()
+    {
+        var vm = new MainViewModel();
+        var tenant = $"ann@example.com/office-{Guid.NewGuid():N}";
+        var row = new CustomerNetwork { name = "office", tenant = tenant, token = TestSupport.JoinToken(tenant) };
+
+        await vm.LinkAsync(row);
+        Assert.Equal(string.Format(T("net.link.ok"), "office"), vm.Status);
+        Assert.Contains(await new ServiceClient().MyPeersAsync(row.token), p => p.name == Environment.MachineName);
+
+        await vm.GatewayAsync(row);
+        var lan = LanDetect.PrimaryLanCidr();   // null here: this machine has no private LAN
+        Assert.Equal(lan is null ? T("net.gw.nolan") : string.Format(T("net.gw.ok"), lan), vm.Status);
+
+        await vm.LinkAsync(new CustomerNetwork { name = "broken", token = "v2." });
+        Assert.Equal("malformed join token", vm.Status);
+    }
+
+    [Fact]
+    public async Task Creating_one_of_my_networks_needs_a_name_and_a_stored_licence()
+    {
+        var vm = new MainViewModel();
+        await TestSupport.RunAsync(vm.CreateMyNetworkCommand);
+        Assert.Equal(T("net.hub.needname"), vm.Status);
+
+        vm.NewNetworkName = "office";
+        await TestSupport.RunAsync(vm.CreateMyNetworkCommand);
+        Assert.Equal(T("net.my.nolicense"), vm.Status);
+    }
+
+    [Fact]
+    public async Task Hub_panel_asks_for_the_password_then_shows_the_refused_certificate()
+    {
+        using var hub = new FixedReplyServer(200, "{\"networks\":[{\"name\":\"x\"}]}");
+        var vm = new MainViewModel { HubUrl = hub.Url };
+        await TestSupport.RunAsync(vm.HubRefreshCommand);
+        Assert.Equal(T("net.hub.needpass"), vm.Status);
+        Assert.Equal(0, hub.Requests);
+        await TestSupport.RunAsync(vm.HubCreateCommand);
+        Assert.Equal(T("net.hub.needname"), vm.Status);
+
+        vm.HubUrl = "https://127.0.0.1:443";   // the vendor-site stand-in: not the pinned key
+        vm.HubPass = "panel-password";
+        await TestSupport.RunAsync(vm.HubRefreshCommand);
+        Assert.Contains("SSL", vm.Status);
+        Assert.Empty(vm.HubNetworks);
+    }
 }

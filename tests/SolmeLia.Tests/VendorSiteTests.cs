@@ -111,7 +111,8 @@ public class VendorSiteTests
     public async Task Hub_client_refuses_a_certificate_that_is_not_the_pinned_one()
     {
         var hub = new HubClient { BaseUrl = "https://127.0.0.1:443" };
-        var ex = await Assert.ThrowsAsync<HttpRequestException>(() => hub.ListNetworksAsync());
+        // The panel's network list is refused the same way (MainViewModelTests); here the peers call.
+        var ex = await Assert.ThrowsAsync<HttpRequestException>(() => hub.ListPeersAsync());
         Assert.IsType<AuthenticationException>(ex.InnerException);
     }
 }
