@@ -11,7 +11,8 @@ namespace SolmeLia.Desktop;
 /// DataContext of MainWindow: the UI language; the Connect page (servers, protocol, connection
 /// state, the service switch and the control-plane sign-in, through the local service); the linked
 /// devices (from the local service) and the customer's networks (from the website), both keyed by
-/// the stored licence token.
+/// the stored licence token; the hub panel's networks; remote control and file transfer (local
+/// service); the licence status and plans; the app's version.
 /// </summary>
 public class MainViewModel : INotifyPropertyChanged
 {
@@ -20,6 +21,8 @@ public class MainViewModel : INotifyPropertyChanged
     private readonly LicenseStore _store = new();
     /// <summary>One hub client for the panel; its fields are set from the panel before each call.</summary>
     private readonly HubClient _hub = new();
+    /// <summary>The licence check as App makes it, for the Subscription page's status line.</summary>
+    private readonly LicenseGuard _guard;
 
     public Loc Loc => Loc.Instance;
 
@@ -49,6 +52,25 @@ public class MainViewModel : INotifyPropertyChanged
     public string HubNetworkName { get; set; } = "";
     public int HubNetworkMax { get; set; } = 5;
 
+    /// <summary>
+    /// The Devices page's inputs, written the same way: the remote-control box (written before
+    /// ToggleRemoteControlCommand runs) and its password, handed in by the view; the transfer
+    /// secret and the authenticator code that a send needs.
+    /// </summary>
+    public bool RemoteControlOn { get; set; }
+    public string RemotePassword { get; set; } = "";
+    public string TransferSecret { get; set; } = "";
+    public string TransferCode { get; set; } = "";
+
+    /// <summary>This peer's transfer QR once transfer is set up; null hides its Uri and Secret.</summary>
+    private XferQr? _transferQr;
+    public XferQr? TransferQr { get => _transferQr; set { _transferQr = value; OnPropertyChanged(); } }
+
+    private string _licenseStatus = "";
+    public string LicenseStatus { get => _licenseStatus; set { _licenseStatus = value; OnPropertyChanged(); } }
+
+    public string AppVersion => typeof(MainViewModel).Assembly.GetName().Version?.ToString() ?? "";
+
     private string _status = "";
     public string Status { get => _status; set { _status = value; OnPropertyChanged(); } }
 
@@ -75,9 +97,13 @@ public class MainViewModel : INotifyPropertyChanged
     public ParamCommand GatewayCommand { get; }
     public RelayCommand HubRefreshCommand { get; }
     public RelayCommand HubCreateCommand { get; }
+    public RelayCommand ToggleRemoteControlCommand { get; }
+    public RelayCommand SetupTransferCommand { get; }
+    public ParamCommand ChoosePlanCommand { get; }
 
     public MainViewModel()
     {
+        _guard = new LicenseGuard(_store, LicenseKeyProvider.Cached() ?? "");
         RefreshCommand = new RelayCommand(LoadAsync);
         ConnectCommand = new RelayCommand(() => ShowStateOfAsync(() => _svc.ConnectAsync(SelectedServer?.Region ?? "", Protocol)));
         DisconnectCommand = new RelayCommand(() => ShowStateOfAsync(_svc.DisconnectAsync));
@@ -91,14 +117,19 @@ public class MainViewModel : INotifyPropertyChanged
         HubUser = _hub.User;
         HubRefreshCommand = new RelayCommand(HubRefreshAsync);
         HubCreateCommand = new RelayCommand(HubCreateAsync);
+        ToggleRemoteControlCommand = new RelayCommand(ToggleRemoteControlAsync);
+        SetupTransferCommand = new RelayCommand(SetupTransferAsync);
+        // The plan's code (monthly, yearly, lifetime) is the parameter.
+        ChoosePlanCommand = new ParamCommand(p => LicenseGuard.OpenBuyInBrowser(p as string));
     }
 
     /// <summary>
-    /// Reloads both lists, then the Connect page, which loads whether or not a licence is stored;
-    /// it comes last so that a stopped service is what Status shows.
+    /// Reloads the licence status and both lists, then the Connect page, which loads whether or not
+    /// a licence is stored; it comes last so that a stopped service is what Status shows.
     /// </summary>
     public async Task LoadAsync()
     {
+        LicenseStatus = LicenseStatusText();
         await LoadListsAsync();
         await LoadConnectAsync();
     }
@@ -331,6 +362,78 @@ public class MainViewModel : INotifyPropertyChanged
             await LoadServersAsync();
         }
         catch (Exception ex) { Status = ex.Message; }
+    }
+
+    private async Task ToggleRemoteControlAsync()
+    {
+        var on = RemoteControlOn;
+        try
+        {
+            await _svc.SetupRustDeskTargetAsync(RemotePassword, on);
+            Status = Loc.T(on ? "rc.enabled" : "rc.disabled");
+        }
+        catch (Exception ex) { Status = ex.Message; }
+    }
+
+    private async Task SetupTransferAsync()
+    {
+        try
+        {
+            await _svc.SetupTransferAsync(TransferSecret);
+            TransferQr = await _svc.GetTransferQrAsync();
+        }
+        catch (Exception ex) { Status = ex.Message; }
+    }
+
+    /// <summary>
+    /// Sends a file to a row of the devices list with the authenticator code, then polls the
+    /// transfer about once a second until it is done or has failed.
+    /// </summary>
+    public async Task SendFileAsync(DeviceRow row, string path)
+    {
+        if (string.IsNullOrWhiteSpace(TransferCode))
+        {
+            Status = Loc.T("xfer.needcode");
+            return;
+        }
+        try
+        {
+            await _svc.SendFileAsync(row.Ip, path, TransferCode);
+            while (true)
+            {
+                var s = await _svc.GetTransferStatusAsync();
+                if (!string.IsNullOrEmpty(s.Error))
+                {
+                    Status = string.Format(Loc.T("xfer.error"), s.Error);
+                    return;
+                }
+                if (s.Done)
+                {
+                    Status = string.Format(Loc.T("xfer.done"), s.File);
+                    return;
+                }
+                Status = string.Format(Loc.T("xfer.progress"), s.File, s.Percent);
+                await Task.Delay(1000);
+            }
+        }
+        catch (Exception ex) { Status = string.Format(Loc.T("xfer.error"), ex.Message); }
+    }
+
+    private string LicenseStatusText()
+    {
+        switch (_guard.Check())
+        {
+            case LicenseState.Valid:
+                var p = _guard.CurrentToken()!.Payload;
+                var term = p.ExpiresAt is { } exp
+                    ? string.Format(Loc.T("lic.expires_in"), (exp - DateTime.UtcNow).Days, exp.ToShortDateString())
+                    : Loc.T("lic.perpetual");
+                return $"{Loc.T("lic.active")} · {Loc.T("lic.plan")}: {p.EditionTier} · {term}";
+            case LicenseState.Expired:
+                return Loc.T("lic.expired");
+            default:
+                return Loc.T("lic.none");
+        }
     }
 
     public event PropertyChangedEventHandler? PropertyChanged;

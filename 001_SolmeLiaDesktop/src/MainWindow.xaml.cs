@@ -1,5 +1,6 @@
 using System.Windows;
 using System.Windows.Controls;
+using Microsoft.Win32;
 using SolmeLia.Desktop.Services;
 
 namespace SolmeLia.Desktop;
@@ -80,5 +81,18 @@ public partial class MainWindow : Window
     // A PasswordBox cannot be bound, so its text is handed to the view model as it changes.
     private void HubPass_Changed(object sender, RoutedEventArgs e)
         => ((MainViewModel)DataContext).HubPass = ((PasswordBox)sender).Password;
+
+    private void RemotePass_Changed(object sender, RoutedEventArgs e)
+        => ((MainViewModel)DataContext).RemotePassword = ((PasswordBox)sender).Password;
+
+    // Picks the file to send to a row of the devices list; the view model sends it and follows
+    // the transfer.
+    private async void SendFile_Click(object sender, RoutedEventArgs e)
+    {
+        var row = (DeviceRow)((FrameworkElement)sender).DataContext;
+        var dlg = new OpenFileDialog { Title = Loc.Instance.T("xfer.pick") };
+        if (dlg.ShowDialog(this) != true) return;
+        await ((MainViewModel)DataContext).SendFileAsync(row, dlg.FileName);
+    }
 
 }

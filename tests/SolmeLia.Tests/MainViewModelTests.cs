@@ -135,4 +135,52 @@ public class MainViewModelTests
         Assert.Contains("SSL", vm.Status);
         Assert.Empty(vm.HubNetworks);
     }
+
+    [Fact]
+    public async Task Remote_control_is_refused_without_a_password_and_enabled_with_one()
+    {
+        var vm = new MainViewModel { RemoteControlOn = true };
+        await TestSupport.RunAsync(vm.ToggleRemoteControlCommand);
+        Assert.Equal("a password is required to enable remote control", vm.Status);
+
+        vm.RemotePassword = "s3cret";
+        await TestSupport.RunAsync(vm.ToggleRemoteControlCommand);
+        Assert.Equal(T("rc.enabled"), vm.Status);
+    }
+
+    [Fact]
+    public async Task File_transfer_is_set_up_and_a_file_is_sent_with_the_current_code()
+    {
+        const string secret = "JBSWY3DPEHPK3PXP";
+        var vm = new MainViewModel { TransferSecret = secret };
+        await TestSupport.RunAsync(vm.SetupTransferCommand);
+        Assert.StartsWith("otpauth://totp/", vm.TransferQr?.Uri);
+        Assert.Contains("secret=" + secret, vm.TransferQr!.Uri);
+
+        var tenant = $"ann@example.com/xfer-{Guid.NewGuid():N}";
+        var device = new DeviceRow { Ip = (await new ServiceClient().JoinAsync(TestSupport.JoinToken(tenant), deviceName: "phone")).Ip };
+        var file = Path.GetTempFileName();
+        await vm.SendFileAsync(device, file);
+        Assert.Equal(T("xfer.needcode"), vm.Status);
+
+        var code = TestSupport.TotpNow(secret);
+        vm.TransferCode = ((int.Parse(code) + 1) % 1_000_000).ToString("D6");
+        await vm.SendFileAsync(device, file);
+        Assert.Equal(string.Format(T("xfer.error"), "wrong transfer code"), vm.Status);
+
+        vm.TransferCode = code;
+        await vm.SendFileAsync(device, file);
+        Assert.Equal(string.Format(T("xfer.done"), Path.GetFileName(file)), vm.Status);
+    }
+
+    [Fact]
+    public async Task Subscription_page_shows_no_licence_here_and_a_plan_opens_the_shop()
+    {
+        var vm = new MainViewModel();
+        await vm.LoadAsync();
+        Assert.Equal(T("lic.none"), vm.LicenseStatus);
+
+        var opened = await TestSupport.OpenedInBrowserAsync(1, () => vm.ChoosePlanCommand.Execute("yearly"));
+        Assert.Equal(new[] { "https://product.example/buy.html?app=SOLMELIA&plan=yearly" }, opened);
+    }
 }

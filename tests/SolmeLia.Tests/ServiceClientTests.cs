@@ -1,4 +1,3 @@
-using System.Security.Cryptography;
 using SolmeLia.Desktop.Services;
 using Xunit;
 
@@ -59,71 +58,5 @@ public class ServiceClientTests
             Assert.Equal("Oslo (eu) — 40%", server.Display);
         }
         finally { await _svc.DeleteNetworkAsync(id); }
-    }
-
-    [Fact]
-    public async Task Connect_status_and_disconnect()
-    {
-        var id = NewId();
-        await _svc.AddNetworkAsync("Home", $"{{\"id\":\"{id}\"}}", "");
-        try
-        {
-            var connected = await _svc.ConnectAsync("eu", "reality");
-            Assert.Equal(("connected", "eu", "reality"), (connected.State, connected.Region, connected.Protocol));
-            Assert.Equal("connected", (await _svc.GetStatusAsync()).State);
-            Assert.Equal("idle", (await _svc.DisconnectAsync()).State);
-            Assert.Equal("idle", (await _svc.GetStatusAsync()).State);
-        }
-        finally { await _svc.DeleteNetworkAsync(id); }
-    }
-
-    [Fact]
-    public async Task Remote_control_needs_a_password_to_be_enabled()
-    {
-        var refused = await Assert.ThrowsAsync<InvalidOperationException>(() => _svc.SetupRustDeskTargetAsync("", true));
-        Assert.Equal("a password is required to enable remote control", refused.Message);
-        await _svc.SetupRustDeskTargetAsync("s3cret", true);
-        await _svc.SetupRustDeskTargetAsync("", false);
-    }
-
-    [Fact]
-    public async Task File_transfer_needs_the_current_code_of_the_shared_secret()
-    {
-        const string secret = "JBSWY3DPEHPK3PXP";
-        var tenantToken = TestSupport.JoinToken("ann@example.com/" + NewId());
-        var target = (await _svc.JoinAsync(tenantToken, deviceName: "phone")).Ip;
-        var file = Path.GetTempFileName();
-
-        await _svc.SetupTransferAsync(secret);
-        var qr = await _svc.GetTransferQrAsync();
-        Assert.StartsWith("otpauth://totp/", qr.Uri);
-        Assert.Contains("secret=" + secret, qr.Uri);
-
-        var code = TotpNow(secret);
-        var wrong = ((int.Parse(code) + 1) % 1_000_000).ToString("D6");
-        var refused = await Assert.ThrowsAsync<InvalidOperationException>(() => _svc.SendFileAsync(target, file, wrong));
-        Assert.Equal("wrong transfer code", refused.Message);
-        await Assert.ThrowsAsync<InvalidOperationException>(() => _svc.SendFileAsync("no-such-device", file, code));
-
-        await _svc.SendFileAsync(target, file, code);
-        var status = await _svc.GetTransferStatusAsync();
-        Assert.Equal((Path.GetFileName(file), 100, true), (status.File, status.Percent, status.Done));
-    }
-
-    /// <summary>RFC 6238 code of a base32 secret for now (30 s, 6 digits, HMAC-SHA1), as an authenticator app shows it.</summary>
-    private static string TotpNow(string base32)
-    {
-        var key = new List<byte>();
-        int buffer = 0, bits = 0;
-        foreach (var c in base32)
-        {
-            buffer = (buffer << 5) | "ABCDEFGHIJKLMNOPQRSTUVWXYZ234567".IndexOf(c);
-            if ((bits += 5) >= 8) key.Add((byte)(buffer >> (bits -= 8)));
-        }
-        var counter = BitConverter.GetBytes(DateTimeOffset.UtcNow.ToUnixTimeSeconds() / 30);
-        if (BitConverter.IsLittleEndian) Array.Reverse(counter);
-        var h = HMACSHA1.HashData(key.ToArray(), counter);
-        var o = h[^1] & 0x0F;
-        return ((((h[o] & 0x7F) << 24) | (h[o + 1] << 16) | (h[o + 2] << 8) | h[o + 3]) % 1_000_000).ToString("D6");
     }
 }

@@ -29,6 +29,44 @@ static class TestSupport
     public static string Sign(RSA key, string text)
         => Convert.ToBase64String(key.SignData(Encoding.UTF8.GetBytes(text), HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1));
 
+    /// <summary>RFC 6238 code of a base32 secret for now (30 s, 6 digits, HMAC-SHA1), as an authenticator app shows it.</summary>
+    public static string TotpNow(string base32)
+    {
+        var key = new List<byte>();
+        int buffer = 0, bits = 0;
+        foreach (var c in base32)
+        {
+            buffer = (buffer << 5) | "ABCDEFGHIJKLMNOPQRSTUVWXYZ234567".IndexOf(c);
+            if ((bits += 5) >= 8) key.Add((byte)(buffer >> (bits -= 8)));
+        }
+        var counter = BitConverter.GetBytes(DateTimeOffset.UtcNow.ToUnixTimeSeconds() / 30);
+        if (BitConverter.IsLittleEndian) Array.Reverse(counter);
+        var h = HMACSHA1.HashData(key.ToArray(), counter);
+        var o = h[^1] & 0x0F;
+        return ((((h[o] & 0x7F) << 24) | (h[o + 1] << 16) | (h[o + 2] << 8) | h[o + 3]) % 1_000_000).ToString("D6");
+    }
+
+    /// <summary>
+    /// Runs <paramref name="open"/> with a browser stand-in on PATH, where .NET looks for xdg-open,
+    /// and returns the addresses it was given once there are <paramref name="expected"/> of them.
+    /// </summary>
+    public static async Task<string[]> OpenedInBrowserAsync(int expected, Action open)
+    {
+        var bin = Directory.CreateTempSubdirectory().FullName;
+        var opened = Path.Combine(bin, "opened");
+        var browser = Path.Combine(bin, "xdg-open");
+        File.WriteAllText(browser, $"#!/bin/sh\necho \"$1\" >> '{opened}'\n");
+        File.SetUnixFileMode(browser, UnixFileMode.UserRead | UnixFileMode.UserWrite | UnixFileMode.UserExecute);
+        var path = Environment.GetEnvironmentVariable("PATH");
+        Environment.SetEnvironmentVariable("PATH", bin + ":" + path);
+        try { open(); }
+        finally { Environment.SetEnvironmentVariable("PATH", path); }
+        string[] lines = [];
+        for (var i = 0; i < 100 && lines.Length < expected; i++, await Task.Delay(100))
+            lines = File.Exists(opened) ? File.ReadAllLines(opened) : [];
+        return lines;
+    }
+
     public static LicenseToken SignedToken(RSA key, string fingerprint)
     {
         var token = new LicenseToken { Payload = { LicenseKey = "KEY-1", MachineFingerprint = fingerprint, Nonce = "n1" } };

@@ -2,6 +2,7 @@ using System.Net.Http;
 using System.Security.Authentication;
 using System.Security.Cryptography;
 using System.Text.Json;
+using SolmeLia.Desktop;
 using SolmeLia.Desktop.Licensing;
 using SolmeLia.Desktop.Services;
 using Xunit;
@@ -79,32 +80,20 @@ public class VendorSiteTests
     [Fact]
     public async Task Buy_opens_the_shop_page_or_the_fallback_when_the_shop_is_unreachable()
     {
-        // A browser stand-in on PATH, where .NET looks for xdg-open, records each address it is given.
-        var bin = Directory.CreateTempSubdirectory().FullName;
-        var opened = Path.Combine(bin, "opened");
-        var browser = Path.Combine(bin, "xdg-open");
-        File.WriteAllText(browser, $"#!/bin/sh\necho \"$1\" >> '{opened}'\n");
-        File.SetUnixFileMode(browser, UnixFileMode.UserRead | UnixFileMode.UserWrite | UnixFileMode.UserExecute);
-        var path = Environment.GetEnvironmentVariable("PATH");
-        Environment.SetEnvironmentVariable("PATH", bin + ":" + path);
+        const string Shop = "https://product.example/buy.html?app=SOLMELIA", Fallback = "https://central.example/api/Buy.aspx?app=SOLMELIA";
+        var buy = new WelcomeViewModel().BuyCommand;
+        using var down = new FixedReplyServer(503, "");
         try
         {
-            LicenseGuard.OpenBuyInBrowser("yearly");
-            using var down = new FixedReplyServer(503, "");
-            LicenseGuard.ConfigureBuyUrls(down.Url + "buy.html", "https://central.example/api/Buy.aspx?app=SOLMELIA");
-            LicenseGuard.OpenBuyInBrowser();
+            var opened = await TestSupport.OpenedInBrowserAsync(2, () =>
+            {
+                buy.Execute(null);
+                LicenseGuard.ConfigureBuyUrls(down.Url + "buy.html", Fallback);
+                buy.Execute(null);
+            });
+            Assert.Equal(new[] { Fallback, Shop }, opened.Order());
         }
-        finally
-        {
-            Environment.SetEnvironmentVariable("PATH", path);
-            LicenseGuard.ConfigureBuyUrls("https://product.example/buy.html?app=SOLMELIA", "https://central.example/api/Buy.aspx?app=SOLMELIA");
-        }
-        string[] lines = [];
-        for (var i = 0; i < 100 && lines.Length < 2; i++, await Task.Delay(100))
-            lines = File.Exists(opened) ? File.ReadAllLines(opened) : [];
-        Assert.Equal(
-            new[] { "https://central.example/api/Buy.aspx?app=SOLMELIA", "https://product.example/buy.html?app=SOLMELIA&plan=yearly" },
-            lines.Order());
+        finally { LicenseGuard.ConfigureBuyUrls(Shop, Fallback); }
     }
 
     [Fact]
