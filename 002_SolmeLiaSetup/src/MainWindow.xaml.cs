@@ -559,10 +559,12 @@ public partial class MainWindow : Window
                 RedirectStandardError = true
             };
             using Process p = Process.Start(psi)!;
-            // Both streams are read to the end before WaitForExit; if the child filled a pipe
-            // buffer while nobody read it, it would block and the wait would hang.
+            // Both streams are read to the end before WaitForExit, standard error in the background
+            // while standard output is read here, so a child that fills either pipe buffer never
+            // blocks on the one nobody reads.
+            Task<string> stderrRead = p.StandardError.ReadToEndAsync();
             string stdout = p.StandardOutput.ReadToEnd();
-            string stderr = p.StandardError.ReadToEnd();
+            string stderr = stderrRead.Result;
             // The 60 second limit applies only after both streams close, so a child that keeps its
             // output open still blocks ReadToEnd.
             if (!p.WaitForExit(60_000))
@@ -622,8 +624,9 @@ Remove-Item -Recurse -Force ""{menuDir}"" -ErrorAction SilentlyContinue
 Remove-Item -Force ""{desktopLnk}"" -ErrorAction SilentlyContinue
 Remove-Item -Recurse -Force ""$env:ProgramData\SOLMELIA\logs"" -ErrorAction SilentlyContinue
 reg delete ""HKLM\Software\Microsoft\Windows\CurrentVersion\Uninstall\SOLMELIA"" /f | Out-Null
-# Remove the install tree last (detached, so this script can exit and unlock itself).
-Start-Process cmd -WindowStyle Hidden -ArgumentList '/c','timeout /t 2 >nul & rmdir /s /q ""{psRoot}""'
+# Remove the installed files last (detached, so this script can exit and unlock itself); the
+# folder itself goes only once empty, so other files in a folder the user chose stay.
+Start-Process cmd -WindowStyle Hidden -ArgumentList '/c','timeout /t 2 >nul & rmdir /s /q ""{psRoot}\app"" & rmdir /s /q ""{psRoot}\svc"" & del /f /q ""{psRoot}\uninstall.ps1"" & rmdir ""{psRoot}""'
 ";
         // Written as UTF-8 without a BOM, as the UTF8Encoding(false) argument sets.
         File.WriteAllText(Path.Combine(installRoot, "uninstall.ps1"), ps, new UTF8Encoding(false));
