@@ -78,14 +78,21 @@ public class ServiceClient
             new { hubUrl = hubUrl ?? "", token, deviceName = deviceName ?? "", siteCidr = siteCidr ?? "", fingerprint = fingerprint ?? "" });
         if (!resp.IsSuccessStatusCode)
         {
-            // Error bodies are read as JoinResponse for its Error text; when that is null or
-            // absent the message falls back to the HTTP status code.
-            var err = await resp.Content.ReadFromJsonAsync<JoinResponse>();
+            // Error bodies are read as JoinResponse for its Error text; when that is null or absent,
+            // or the body is empty or not JSON, the message falls back to the HTTP status code.
+            var err = await ReadErrorAsync(resp);
             throw new InvalidOperationException(err?.Error ?? $"join failed (HTTP {(int)resp.StatusCode})");
         }
         // A success response with a null JSON body yields a default JoinResponse instead of null.
         return await resp.Content.ReadFromJsonAsync<JoinResponse>()
                ?? new JoinResponse();
+    }
+
+    /// <summary>The service's error body as JoinResponse; null when it is empty or not JSON.</summary>
+    private static async Task<JoinResponse?> ReadErrorAsync(HttpResponseMessage resp)
+    {
+        try { return await resp.Content.ReadFromJsonAsync<JoinResponse>(); }
+        catch (System.Text.Json.JsonException) { return null; }
     }
 
     public async Task<List<ServerInfo>> GetServersAsync()
@@ -100,7 +107,7 @@ public class ServiceClient
         var resp = await _http.PostAsJsonAsync("/svc/networks/delete", new { id });
         if (!resp.IsSuccessStatusCode)
         {
-            var err = await resp.Content.ReadFromJsonAsync<JoinResponse>();
+            var err = await ReadErrorAsync(resp);
             throw new InvalidOperationException(err?.Error ?? $"delete network failed (HTTP {(int)resp.StatusCode})");
         }
     }
@@ -119,7 +126,7 @@ public class ServiceClient
             new { name, profile = doc.RootElement.Clone(), token = token ?? "" });
         if (!resp.IsSuccessStatusCode)
         {
-            var err = await resp.Content.ReadFromJsonAsync<JoinResponse>();
+            var err = await ReadErrorAsync(resp);
             throw new InvalidOperationException(err?.Error ?? $"add network failed (HTTP {(int)resp.StatusCode})");
         }
     }
@@ -130,7 +137,7 @@ public class ServiceClient
         var resp = await _http.PostAsJsonAsync("/svc/networks/rename", new { id, name });
         if (!resp.IsSuccessStatusCode)
         {
-            var err = await resp.Content.ReadFromJsonAsync<JoinResponse>();
+            var err = await ReadErrorAsync(resp);
             throw new InvalidOperationException(err?.Error ?? $"rename failed (HTTP {(int)resp.StatusCode})");
         }
     }
@@ -171,7 +178,7 @@ public class ServiceClient
             new { password, enable });
         if (!resp.IsSuccessStatusCode)
         {
-            var err = await resp.Content.ReadFromJsonAsync<JoinResponse>();
+            var err = await ReadErrorAsync(resp);
             throw new InvalidOperationException(
                 err?.Error ?? $"remote-control setup failed (HTTP {(int)resp.StatusCode})");
         }
@@ -220,7 +227,7 @@ public class ServiceClient
             new { target, path, code });
         if (!resp.IsSuccessStatusCode)
         {
-            var err = await resp.Content.ReadFromJsonAsync<JoinResponse>();
+            var err = await ReadErrorAsync(resp);
             throw new InvalidOperationException(err?.Error ?? $"send failed (HTTP {(int)resp.StatusCode})");
         }
     }
