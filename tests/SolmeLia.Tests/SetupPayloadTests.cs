@@ -10,7 +10,7 @@ public class SetupPayloadTests
     public void Installer_carries_its_licence_text_and_a_payload_with_the_app_and_the_service()
     {
         // The installer built beside this test project, in the same configuration.
-        var dir = AppContext.BaseDirectory.Replace(Path.Combine("tests", "SolmeLia.Tests"), Path.Combine("002_SolmeLiaSetup", "src"));
+        var dir = AppContext.BaseDirectory.Replace(Path.Combine("tests", "SolmeLia.Tests"), Path.Combine("src", "SolmeLia.Setup"));
         var setup = Assembly.LoadFrom(Path.Combine(dir, "SOLMELIA.Setup.dll"));
         // MainWindow finds its resources by these suffixes.
         Stream Resource(string suffix) => setup.GetManifestResourceStream(
