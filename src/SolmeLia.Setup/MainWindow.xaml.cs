@@ -95,7 +95,7 @@ public partial class MainWindow : Window
         {
             string root = Path.GetPathRoot(InstallPath.Text);
             if (string.IsNullOrEmpty(root)) { SpaceInfo.Text = ""; return; }
-            var drive = new System.IO.DriveInfo(root);
+            var drive = new DriveInfo(root);
             double freeGb = drive.AvailableFreeSpace / (1024.0 * 1024 * 1024);
             SpaceInfo.Text = $"Space required: ~250 MB" +
                              $"    Free on {drive.Name}: {freeGb:F1} GB";
@@ -156,7 +156,7 @@ public partial class MainWindow : Window
 
     private void Browse_Click(object sender, RoutedEventArgs e)
     {
-        var dialog = new Microsoft.Win32.OpenFolderDialog
+        var dialog = new OpenFolderDialog
         {
             Title = "Select install folder",
             InitialDirectory = Directory.Exists(InstallPath.Text)
@@ -188,14 +188,14 @@ public partial class MainWindow : Window
             // The percent argument is where the progress bar jumps to when the step starts, e.g.
             // 15 while extracting and 60 once profile setup begins.
             await Step("Closing any running SOLMELIA...", 8, StopExisting);
-            await Step("Extracting application files...", 15, () => Extract(), true);
+            await Step("Extracting application files...", 15, Extract, true);
             // Runs between steps rather than inside one, so a missing binary always aborts and is
             // never downgraded to a warning.
             VerifyPayload();
             await Step("Configuring profile...", 60, InstallProfile);
             await Step("Registering the tunnel service...", 70, RegisterAndStartService, true);
             await Step("Adding firewall rules...", 82, AddFirewallRules);
-            await Step("Creating shortcuts...", 90, CreateShortcuts_);
+            await Step("Creating shortcuts...", 90, AddShortcuts);
             await Step("Registering uninstaller...", 96, RegisterUninstall);
 
             Status("Finishing...", 100);
@@ -214,7 +214,7 @@ public partial class MainWindow : Window
 
     /// <summary>
     /// Each step runs on a pool thread so the window stays responsive; UI access inside work must
-    /// therefore go through the Dispatcher, as LogAsync and CreateShortcuts_ do.
+    /// therefore go through the Dispatcher, as LogAsync and AddShortcuts do.
     /// </summary>
     private async Task Step(string label, double percent, Action work, bool critical = false)
     {
@@ -263,7 +263,7 @@ public partial class MainWindow : Window
             string? root = Path.GetPathRoot(_installRoot);
             if (!string.IsNullOrEmpty(root))
             {
-                var drive = new System.IO.DriveInfo(root);
+                var drive = new DriveInfo(root);
                 // RequiredBytes is 300 × 1024 × 1024 = 314,572,800 bytes.
                 if (drive.AvailableFreeSpace < RequiredBytes)
                     throw new InstallException($"Not enough free disk space on {root} (need ~300 MB).");
@@ -445,7 +445,7 @@ public partial class MainWindow : Window
         LogAsync("Firewall rules added.");
     }
 
-    private void CreateShortcuts_()
+    private void AddShortcuts()
     {
         string exeDir = Path.GetDirectoryName(_installedExePath)!;
         // CheckBox state is read through the Dispatcher because this method runs on a worker
@@ -481,7 +481,7 @@ public partial class MainWindow : Window
         var sb = new StringBuilder();
         sb.AppendLine($"Installed to: {_installRoot}");
         sb.AppendLine($"Executable:   {_installedExePath}");
-        sb.AppendLine($"Service:      SOLMELIAService (running, auto-start)");
+        sb.AppendLine($"Service:      {SvcName} (running, auto-start)");
         sb.AppendLine($"Version:      {ProductVersion}");
         InstallSummary.Text = sb.ToString();
         _stepIndex = 5;
