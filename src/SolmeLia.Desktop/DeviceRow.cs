@@ -18,11 +18,11 @@ public sealed class DeviceRow : INotifyPropertyChanged
     /// Only Status and Online raise change notifications; other properties are expected to be set
     /// before the row is bound.
     /// </summary>
-    public string Status { get => _status; set { if (_status==value) return; _status=value; PropertyChanged?.Invoke(this,new System.ComponentModel.PropertyChangedEventArgs(nameof(Status))); } }
+    public string Status { get => _status; set { if (_status==value) return; _status=value; PropertyChanged?.Invoke(this,new PropertyChangedEventArgs(nameof(Status))); } }
     public bool CanRemote { get; set; }
     public string Linked { get; set; } = "";
     public string Ip { get; set; } = "";
     private bool _online;
-    public bool Online { get => _online; set { if (_online==value) return; _online=value; PropertyChanged?.Invoke(this,new System.ComponentModel.PropertyChangedEventArgs(nameof(Online))); } }
-    public event System.ComponentModel.PropertyChangedEventHandler? PropertyChanged;
+    public bool Online { get => _online; set { if (_online==value) return; _online=value; PropertyChanged?.Invoke(this,new PropertyChangedEventArgs(nameof(Online))); } }
+    public event PropertyChangedEventHandler? PropertyChanged;
 }

@@ -52,7 +52,7 @@ public partial class MainWindow : Window
         _helpLang = lang;
         // Rendering failures are swallowed, but _helpLang is already updated, so the same language
         // is not retried.
-        try { helpBrowser.NavigateToString(SolmeLia.Desktop.Services.HelpHtml.Build(lang)); } catch { }
+        try { helpBrowser.NavigateToString(HelpHtml.Build(lang)); } catch { }
     }
 
     private void OpenHelp_Click(object sender, RoutedEventArgs e)

@@ -79,7 +79,7 @@ public class CentralNetworksClient
                 if (!string.IsNullOrEmpty(o?.error)) msg = o!.error!;
             }
             catch { }
-            throw new System.Exception(msg);
+            throw new Exception(msg);
         }
         // A 2xx reply with "ok" false is not treated as an error here.
         return JsonSerializer.Deserialize<Envelope>(raw, Json) ?? new Envelope();

@@ -29,7 +29,7 @@ public static class HelpHtml
         // Five colour pairs, each a gradient start and end. Steps cycle through them with i % 5,
         // so step 6 reuses the first pair. Adding a row changes the cycle length only if the
         // modulus in the loop below is changed to match.
-        string[,] nh = new[,] {
+        string[,] stepColors = new[,] {
             { "#2563eb", "#1e40af" }, { "#7c3aed", "#5b21b6" }, { "#0891b2", "#0e7490" }, { "#16a34a", "#15803d" }, { "#db2777", "#9d174d" },
         };
         var steps = new StringBuilder();
@@ -40,7 +40,7 @@ public static class HelpHtml
             // The first colour of the pair also tints the card's leading border, which ties each
             // card visually to its numbered circle. For example, i = 7 gives 7 % 5 = 2 and uses
             // the third pair, "#0891b2" to "#0e7490".
-            string c1 = nh[i % 5, 0], c2 = nh[i % 5, 1];
+            string c1 = stepColors[i % 5, 0], c2 = stepColors[i % 5, 1];
             // The last step gets no connector rail, so the timeline ends at the final circle
             // instead of trailing into the box below. With zero steps the loop body never runs,
             // and the steps section is just its heading.

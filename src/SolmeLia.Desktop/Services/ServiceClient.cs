@@ -22,7 +22,7 @@ public class ServiceClient
     // Sends the local service token (ProgramData\SOLMELIA\svc.token) on every call.
     private sealed class SvcAuthHandler : DelegatingHandler
     {
-        private static readonly string TokenPath = System.IO.Path.Combine(
+        private static readonly string TokenPath = Path.Combine(
             Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "SOLMELIA", "svc.token");
         public SvcAuthHandler() : base(new HttpClientHandler()) { }
         /// <summary>
@@ -33,9 +33,9 @@ public class ServiceClient
         {
             try
             {
-                if (System.IO.File.Exists(TokenPath))
+                if (File.Exists(TokenPath))
                 {
-                    var tok = System.IO.File.ReadAllText(TokenPath).Trim();
+                    var tok = File.ReadAllText(TokenPath).Trim();
                     if (!string.IsNullOrEmpty(tok))
                         request.Headers.TryAddWithoutValidation("X-SOLMELIA-Token", tok);
                 }

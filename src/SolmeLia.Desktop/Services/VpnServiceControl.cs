@@ -61,8 +61,8 @@ public static class VpnServiceControl
         {
             foreach (var nic in NetworkInterface.GetAllNetworkInterfaces())
             {
-                var name = nic.Description ?? "";
-                if (name.Contains("WireGuard", StringComparison.OrdinalIgnoreCase) ||
+                var description = nic.Description ?? "";
+                if (description.Contains("WireGuard", StringComparison.OrdinalIgnoreCase) ||
                     nic.Name.Equals("SOLMELIA", StringComparison.OrdinalIgnoreCase))
                     return (nic.OperationalStatus == OperationalStatus.Up, nic.Name);
             }
